@@ -24,15 +24,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public class DocumentCollection
     {
-        private readonly TextReader input;
-        private readonly TextWriter output;
-        private readonly bool echo;
+        private readonly Editor editor;
 
-        internal DocumentCollection(TextReader input, TextWriter output, bool echo)
+        internal DocumentCollection(Editor editor)
         {
-            this.input = input;
-            this.output = output;
-            this.echo = echo;
+            this.editor = editor;
         }
 
         public Document MdiActiveDocument { get; private set; }
@@ -40,7 +36,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         /// <summary>Opens a drawing file as the active document and the working database.</summary>
         public Document Open(string fileName)
         {
-            MdiActiveDocument = new Document(Database.Read(fileName), new Editor(input, output, echo));
+            MdiActiveDocument = new Document(Database.Read(fileName), editor);
             HostApplicationServices.WorkingDatabase = MdiActiveDocument.Database;
             return MdiActiveDocument;
         }
@@ -65,7 +61,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         /// <summary>Opens the drawing, loads the plug-in and runs each typed command until the end of input.</summary>
         public static void Run(string drawingFile, string pluginFile, TextReader input, TextWriter output, bool echo)
         {
-            DocumentManager = new DocumentCollection(input, output, echo);
+            DocumentManager = new DocumentCollection(new Editor(input, output, echo));
             Editor editor = DocumentManager.Open(drawingFile).Editor;
             var commands = Assembly.LoadFrom(pluginFile).GetTypes()
                 .SelectMany(type => type.GetMethods())
