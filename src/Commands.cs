@@ -2,6 +2,7 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
+using System;
 using System.Linq;
 using System.Collections.Generic;
 using User_Functions;
@@ -97,8 +98,17 @@ namespace Find_Block
                 return;
 
             // IgnoreCase makes the layer pattern match regardless of capitalisation; text the user
-            // types that is not a valid pattern makes this constructor throw.
-            Regex layerRegex = new Regex(layerReg, RegexOptions.IgnoreCase);
+            // types that is not a valid pattern is reported and ends the command.
+            Regex layerRegex;
+            try
+            {
+                layerRegex = new Regex(layerReg, RegexOptions.IgnoreCase);
+            }
+            catch (ArgumentException ae)
+            {
+                User_Handler.WriteLine($"Invalid Input : {ae.Message}");
+                return;
+            }
 
             var qbList = qb.ToList();
 

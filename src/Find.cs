@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -214,22 +215,22 @@ namespace Find_Block
                     User_Handler.WriteLine($"searching for attribute {attTag} > {num}.");
                     // Unlike the regex search, number searches print a summary by block name
                     // rather than by attribute value.
-                    result = Block_Handler.FindBlockByAttribute(attTag, GetStringNumberTester(Double.Parse(num), true));
+                    result = Block_Handler.FindBlockByAttribute(attTag, GetStringNumberTester(Double.Parse(num, CultureInfo.InvariantCulture), true));
                     PrintBlockSummaryByName(result);
                 }
                 else if (patternSmaller.IsMatch(value))
                 {
                     var num = pnr.Match(value).Value;
                     User_Handler.WriteLine($"searching for attribute {attTag} < {num}.");
-                    result = Block_Handler.FindBlockByAttribute(attTag, GetStringNumberTester(Double.Parse(num), false));
+                    result = Block_Handler.FindBlockByAttribute(attTag, GetStringNumberTester(Double.Parse(num, CultureInfo.InvariantCulture), false));
                     PrintBlockSummaryByName(result);
                 }
                 else
                 {
 
-                    // Any other input is a case-sensitive regular expression. A malformed pattern,
-                    // like a bad number for Double.Parse, throws an exception derived from
-                    // ArgumentException, which the handler below reports.
+                    // Any other input is a case-sensitive regular expression. A malformed pattern
+                    // throws an exception derived from ArgumentException, which the handler below
+                    // reports.
                     var pattern = new Regex(value);
                     User_Handler.WriteLine($"searching for attribute {attTag} = {value}.");
                     result = Block_Handler.FindBlockByAttribute(attTag, pattern);
@@ -281,8 +282,10 @@ namespace Find_Block
                         }
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    User_Handler.WriteLine(e.Message);
+                    return;
                 }
 
                 finally
@@ -566,17 +569,17 @@ namespace Find_Block
 
             Dictionary<string, int> dictName = new Dictionary<string, int>();
             Dictionary<string, HashSet<string>> dictLayerSet = new Dictionary<string, HashSet<string>>();
-            Dictionary<string, int> dictNameLayer = new Dictionary<string, int>();
+            Dictionary<(string, string), int> dictNameLayer = new Dictionary<(string, string), int>();
 
             foreach (ObjectId id in ids)
             {
                 string name = Block_Handler.GetBlockName(id, true).ToUpper();
                 string layer = Layer_Handler.GetLayer(db, id);
                 dictName[name] = dictName.ContainsKey(name) ? dictName[name] + 1 : 1;
-                // Counts are keyed on name and layer joined together, so each name lists a count
+                // Counts are keyed on the pair of name and layer, so each name lists a count
                 // per layer under its total. For example, three DOOR on A and one on B print DOOR
                 // 4, then 3 A and 1 B.
-                dictNameLayer[name + layer] = dictNameLayer.ContainsKey(name + layer) ? dictNameLayer[name + layer] + 1 : 1;
+                dictNameLayer[(name, layer)] = dictNameLayer.ContainsKey((name, layer)) ? dictNameLayer[(name, layer)] + 1 : 1;
 
                 if (dictLayerSet.ContainsKey(name))
                 {
@@ -606,7 +609,7 @@ namespace Find_Block
 
                 foreach (string layer in dictLayerSet[name])
                 {
-                    User_Handler.WriteLine($"{"",-30}{ dictNameLayer[name + layer],-20}{layer,-20}");
+                    User_Handler.WriteLine($"{"",-30}{ dictNameLayer[(name, layer)],-20}{layer,-20}");
                 }
             }
             User_Handler.WriteLine("");
@@ -628,7 +631,7 @@ namespace Find_Block
                 if (!p.IsMatch(s.Trim())) return false;
 
                 var numberStr = p.Match(s).Value;
-                var f = Double.TryParse(numberStr, out double sd);
+                var f = Double.TryParse(numberStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double sd);
                 if (!f) return false;
 
                 if (isLarger)

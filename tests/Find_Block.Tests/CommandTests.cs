@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Autodesk.AutoCAD.ApplicationServices;
 using Xunit;
@@ -75,6 +76,18 @@ namespace Find_Block.Tests
             Assert.Contains("Selected 2: 1A 1C", output);
             Assert.Contains("searching for attribute WIDTH < 900.", output);
             Assert.Contains("Selected 1: 1B", output);
+
+            // The limit is read with a point whatever the user's culture.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Contains("> 899.5.\n2 Entity Selected.", Run("FB\nAttributes\nWIDTH\n>899.5\n"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -134,9 +147,10 @@ namespace Find_Block.Tests
         [Fact]
         public void LayerFilterKeepsOnlyMatchingBlocks()
         {
-            string output = Run("LF\nALL\n^a-d\n");
+            string output = Run("LF\nALL\n^a-d\nLF\nALL\n[a\n");
             Assert.Contains("Selected 2: 1A 1B\n2 Entity Selected.\n", output);
             Assert.Contains("                              1                   a-door", output);
+            Assert.Contains("Invalid Input : Invalid pattern '[a'", output);
         }
 
         [Fact]
