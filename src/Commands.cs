@@ -7,9 +7,7 @@ using System.Linq;
 using System.Collections.Generic;
 using User_Functions;
 using Block_Functions;
-using acadDB = Autodesk.AutoCAD.DatabaseServices;
 using System.Text.RegularExpressions;
-using System.CodeDom;
 
 namespace Find_Block
 {
@@ -21,7 +19,6 @@ namespace Find_Block
         public void cmdFB()
         {
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
-            Database db = acadDB.HostApplicationServices.WorkingDatabase;
 
             var boundName = "Name";
             var boundAttri = "Attributes";
@@ -80,7 +77,7 @@ namespace Find_Block
             }
             else
             {
-                User_Functions.User_Handler.WriteLine($"No Valid Input");
+                User_Handler.WriteLine("No Valid Input");
                 return;
             }
         }

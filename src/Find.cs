@@ -36,8 +36,8 @@ namespace Find_Block
             PromptKeywordOptions pso = new PromptKeywordOptions("\nInput the name pattern to select block:");
             pso.AllowArbitraryInput = true;
             pso.AllowNone = false;
-            string kw1 = ("RegexFile");
-            string kw2 = ("NameFile");
+            string kw1 = "RegexFile";
+            string kw2 = "NameFile";
             pso.Keywords.Add(kw1);
             pso.Keywords.Add(kw2);
 
@@ -170,7 +170,7 @@ namespace Find_Block
             Properties.Settings.Default.Save();
 
             PromptKeywordOptions pkwo = new PromptKeywordOptions("Value of Attribute :");
-            string kw1 = ("CheckDumplicates");
+            string kw1 = "CheckDumplicates";
             pkwo.Keywords.Add(kw1);
             pkwo.AllowArbitraryInput = true;
             pkwo.AppendKeywordsToMessage = true;
@@ -459,8 +459,6 @@ namespace Find_Block
 
         internal static void FindSolid()
         {
-            Editor editor = Application.DocumentManager.MdiActiveDocument.Editor;
-
             var db = HostApplicationServices.WorkingDatabase;
             var result = new List<ObjectId>();
             using (Transaction tr = db.TransactionManager.StartTransaction())
@@ -485,8 +483,6 @@ namespace Find_Block
 
         internal static void PrintBlockSummaryByAttributeValue(IEnumerable<ObjectId> ids, string attributeTag)
         {
-            var db = HostApplicationServices.WorkingDatabase;
-
             if (ids is null) return;
 
             Dictionary<string, int> dict = new Dictionary<string, int>();
@@ -519,8 +515,6 @@ namespace Find_Block
 
             foreach (string key in keys)
             {
-                string name = key;
-                int count = dict[key];
                 // Columns are left-aligned to widths of 30 and 20, so longer values push the count
                 // column to the right.
                 User_Handler.WriteLine($"{key,-30}{dict[key],-20}");
@@ -529,8 +523,6 @@ namespace Find_Block
         }
         internal static void PrintBlockSummaryByName(IEnumerable<ObjectId> ids)
         {
-            var db = HostApplicationServices.WorkingDatabase;
-
             if (ids is null) return;
 
             Dictionary<string, int> dict = new Dictionary<string, int>();
@@ -538,7 +530,6 @@ namespace Find_Block
             foreach (ObjectId id in ids)
             {
                 string name = Block_Handler.GetBlockName(id, true).ToUpper();
-                string layer = Layer_Handler.GetLayer(db, id);
                 dict[name] = dict.ContainsKey(name) ? dict[name] + 1 : 1;
             }
 
@@ -554,8 +545,6 @@ namespace Find_Block
 
             foreach (string key in keys)
             {
-                string name = key;
-                int count = dict[key];
                 User_Handler.WriteLine($"{key,-30}{dict[key],-20}");
             }
             User_Handler.WriteLine("");
@@ -604,7 +593,6 @@ namespace Find_Block
             foreach (string key in keys)
             {
                 string name = key;
-                int count = dictName[key];
                 User_Handler.WriteLine($"{key,-30}{dictName[key],-20}");
 
                 foreach (string layer in dictLayerSet[name])
