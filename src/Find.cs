@@ -255,7 +255,7 @@ namespace Find_Block
 
             var blockAttributes = new Dictionary<string, List<ObjectId>>();
 
-            using (Transaction trans0 = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
+            using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 try
                 {
@@ -291,7 +291,7 @@ namespace Find_Block
                 finally
                 {
                     // Committing a read-only transaction ends it without rolling anything back.
-                    trans0.Commit();
+                    trans.Commit();
                 }
                 var list = new List<ObjectId>();
 
@@ -384,22 +384,22 @@ namespace Find_Block
         internal static void FindBlockByElevation()
         {
             Editor editor = Application.DocumentManager.MdiActiveDocument.Editor;
-            PromptDoubleOptions pio = new PromptDoubleOptions("Please Input the Elevation : ");
+            PromptDoubleOptions pdo = new PromptDoubleOptions("Please Input the Elevation : ");
 
-            pio.AllowArbitraryInput = false;
-            pio.AllowNegative = true;
-            pio.AllowZero = true;
-            pio.AllowNone = false;
+            pdo.AllowArbitraryInput = false;
+            pdo.AllowNegative = true;
+            pdo.AllowZero = true;
+            pdo.AllowNone = false;
 
-            PromptDoubleResult pires = editor.GetDouble(pio);
+            PromptDoubleResult pdres = editor.GetDouble(pdo);
 
-            if (pires.Status != PromptStatus.OK)
+            if (pdres.Status != PromptStatus.OK)
             {
                 User_Handler.WriteLine("No valid attribute");
                 return;
             }
 
-            double value = pires.Value;
+            double value = pdres.Value;
 
 
             var db = HostApplicationServices.WorkingDatabase;
